@@ -5,6 +5,7 @@ using DingTalk.Api;
 using DingTalk.Api.Request;
 using DingTalk.Api.Response;
 using Microsoft.Extensions.Logging;
+using Volo.Abp;
 
 
 namespace IxvoLio.Abp.DingTalk;
@@ -80,9 +81,10 @@ public class ContactsSync : IContactsSync
         }
         else
         {
-            // A failed call is only logged, and that branch of the tree is skipped without
-            // throwing.
+            // A failed call is logged and ends the walk with an exception, so an incomplete sync
+            // is not reported as success.
             _logger.LogInformation($"同步钉钉部门错误，Errcode={rsp.Errcode},Errmsg={rsp.Errmsg}");
+            throw new AbpException($"同步钉钉部门错误，Errcode={rsp.Errcode},Errmsg={rsp.Errmsg}");
         }
     }
 
@@ -127,9 +129,10 @@ public class ContactsSync : IContactsSync
         }
         else
         {
-            // A failed page is logged and stops paging for this department; users already handled
+            // A failed page is logged and ends the walk with an exception; users already handled
             // stay processed.
             _logger.LogInformation($"同步钉钉用户错误，Errcode={rsp.Errcode},Errmsg={rsp.Errmsg}");
+            throw new AbpException($"同步钉钉用户错误，Errcode={rsp.Errcode},Errmsg={rsp.Errmsg}");
         }
     }
     #endregion

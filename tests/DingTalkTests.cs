@@ -79,13 +79,13 @@ public class DingTalkTests
     }
 
     [Fact]
-    public async Task Sync_from_unknown_department_hands_nothing_on()
+    public async Task Sync_from_unknown_department_fails()
     {
         using var application = await StartAsync();
         var handed = 0;
 
-        await application.ServiceProvider.GetRequiredService<IContactsSync>()
-            .DoWorkAsync("A", 99, _ => handed++, _ => handed++);
+        await Assert.ThrowsAsync<AbpException>(() => application.ServiceProvider.GetRequiredService<IContactsSync>()
+            .DoWorkAsync("A", 99, _ => handed++, _ => handed++));
 
         Assert.Equal(0, handed);
     }
